@@ -226,6 +226,10 @@ namespace Shock.UI
                 isTyping = false;
                 currentPromptText = isLast ? "[ Пробел ] Начать игру" : "[ Пробел ] Далее";
 
+                // A skip press read by Update in this same frame would also pass the wait loop's
+                // check below and advance at once, so the wait starts on the next frame.
+                if (skipCurrentParagraph) yield return null;
+
                 // 2. Wait for auto-advance timer OR user input
                 float timer = 0f;
                 bool advancedByInput = false;
