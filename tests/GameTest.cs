@@ -84,6 +84,7 @@ namespace Shock.Tests
 
         protected static void SkipIntro()
         {
+            Host.Step(Frame);
             for (int i = 0; i < 40 && IntroSequenceUI.IsIntroActive; i++)
             {
                 Press(k => k.spaceKey);
