@@ -42,8 +42,7 @@ namespace UnityEngine
 
     public enum RuntimeInitializeLoadType
     {
-        AfterSceneLoad,
-        BeforeSceneLoad
+        AfterSceneLoad
     }
 
     [AttributeUsage(AttributeTargets.Method)]

@@ -196,8 +196,6 @@ namespace UnityEngine
 
         public GameObject gameObject => go;
         public Transform transform => go.transform;
-        public string tag { get => go.tag; set => go.tag = value; }
-
         public override string name { get => go.name; set => go.name = value; }
 
         public bool CompareTag(string value)

@@ -10,16 +10,13 @@ namespace UnityEngine
     public enum QueryTriggerInteraction
     {
         UseGlobal,
-        Ignore,
-        Collide
+        Ignore
     }
 
     public struct RaycastHit
     {
         public Vector3 point;
         public Vector3 normal;
-        public float distance;
-        public Collider collider;
     }
 
     public abstract class Collider : Component
@@ -335,7 +332,7 @@ namespace UnityEngine
                 {
                     best = distance;
                     found = true;
-                    hitInfo = new RaycastHit { point = origin + direction * distance, normal = normal, distance = distance, collider = c };
+                    hitInfo = new RaycastHit { point = origin + direction * distance, normal = normal };
                 }
             }
             return found;

@@ -93,10 +93,5 @@ namespace Shock.Tests
             Run(1f);
             Assert.False(IntroSequenceUI.IsIntroActive);
         }
-
-        protected static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-        }
     }
 }
