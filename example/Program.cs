@@ -16,13 +16,14 @@ namespace Shock.Example
     public static class Program
     {
         private const float FrameTime = 1f / 60f;
+        private const string Help = "Commands: wait S | press space|e|enter|escape|1-4 | click X Y | goto X Z | where NAME | screen | quit";
 
         public static void Main()
         {
             Scene.Build();
             Scene.Load();
 
-            Console.WriteLine("Commands: wait S | press space|e|enter|escape|1-4 | click X Y | goto X Z | where NAME | screen | quit");
+            Console.WriteLine(Help);
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -91,7 +92,7 @@ namespace Shock.Example
                     }
                     break;
                 default:
-                    Console.WriteLine("Commands: wait S | press space|e|enter|escape|1-4 | click X Y | goto X Z | where NAME | screen | quit");
+                    Console.WriteLine(Help);
                     break;
             }
         }
