@@ -69,7 +69,7 @@ namespace Shock.Tests
         }
 
         [Fact]
-        public void Citizen_IdlesAtLeastTwoSeconds_ThenWalksToAGroundPointNearItsSpawn_DrivingIsMoving()
+        public void Citizen_IdlesAtLeastTwoSeconds_ThenWalksToAGroundPointNearItsSpawn_DrivingIsMoving_AStrikeStunsIt()
         {
             Transform spawner = Citizens(new Vector3(5f, 0f, 5f), "totalCitizens", 1).transform;
             Scene.Load();
@@ -88,6 +88,16 @@ namespace Shock.Tests
             Vector3 step = citizen.position;
             Run(0.5f);
             Assert.InRange(FlatDistance(step, citizen.position), 0.8f, 1.7f);
+
+            // A strike stuns it for 1.1 s: it stands idle, then walks on.
+            citizen.GetComponent<LightningTarget>().OnStruckByLightning(Vector3.zero);
+            Vector3 struck = citizen.position;
+            Run(1f);
+            Assert.Equal(struck, citizen.position);
+            Assert.False(animator.GetBool(isMoving));
+            Run(0.2f);
+            Assert.NotEqual(struck, citizen.position);
+            Assert.True(animator.GetBool(isMoving));
 
             bool arrived = false;
             for (int i = 0; i < 15 * 60; i++)

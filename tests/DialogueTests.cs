@@ -65,6 +65,8 @@ namespace Shock.Tests
             Press(k => k.digit2Key);
             Assert.Equal(("Вы", "\"Да\""), Cards()[2]);
             Assert.Empty(Host.FindAll<Button>());
+            // A continue press in the pause before the next dialogue neither ends nor restarts it.
+            Press(k => k.spaceKey);
             Run(0.5f);
             Assert.Equal("Указатель", Cards()[3].name);
             Assert.Equal(1, started);

@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Shock.Dialogue;
@@ -21,6 +22,28 @@ namespace Shock.Tests
             Assert.True(DialogueUI.Instance.IsDialogueActive);
             Assert.True(Quests.IsQuestStepActive("first_spark", 1));
 
+            Press(k => k.spaceKey);
+            Press(k => k.spaceKey);
+            Assert.False(DialogueUI.Instance.IsDialogueActive);
+            Assert.True(Quests.IsQuestStepActive("first_spark", 2));
+        }
+
+        [Fact]
+        public void RepeatableZone_ReenteredWhileItsDialogueRuns_AdvancesOneStepOnly()
+        {
+            Scene.Build();
+            Scene.Load();
+            QuestTrigger square = GameObject.Find("Square").GetComponent<QuestTrigger>();
+            typeof(QuestTrigger).GetField("triggerOnceOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(square, false);
+            Quests.AdvanceQuestStep("first_spark");
+            Transform player = GameObject.Find("Player").transform;
+
+            player.position = new Vector3(0f, 0f, 14f);
+            Host.Step(Frame);
+            player.position = Vector3.zero;
+            Host.Step(Frame);
+            player.position = new Vector3(0f, 0f, 14f);
+            Host.Step(Frame);
             Press(k => k.spaceKey);
             Press(k => k.spaceKey);
             Assert.False(DialogueUI.Instance.IsDialogueActive);

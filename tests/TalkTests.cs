@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using Xunit;
 using Shock.Dialogue;
 using Shock.Example;
+using Shock.Quests;
 using Shock.UI;
 
 namespace Shock.Tests
@@ -115,9 +117,42 @@ namespace Shock.Tests
             Assert.False(DialogueUI.Instance.IsDialogueActive);
             Run(0.5f);
             Assert.True(Quests.IsQuestStepActive("first_spark", 2));
+            Assert.Contains("[ E ] Колямбус", Texts());
 
             PutPlayer(20f, 2f);
             Assert.DoesNotContain("[ E ] Колямбус", Texts());
+        }
+
+        [Fact]
+        public void QuestNpc_EntryOfAQuestThatIsNotTheActiveOne_AdvancesThatQuest()
+        {
+            QuestData errand = Quest("errand");
+            QuestData main = Quest("main");
+            Scene.DialogueCanvas();
+            Scene.Root("Player", Vector3.zero).tag = "Player";
+            Scene.Add<QuestNPCDialogue>(Scene.Root("Npc", new Vector3(2f, 0f, 0f)), "questDialogues", new List<QuestNPCDialogue.QuestStepDialogue>
+            {
+                new QuestNPCDialogue.QuestStepDialogue { questData = errand, requiredStepIndex = 0, dialogueData = Scene.Dialogue("Errand", null, ("Лавочник", "Спасибо!")), advanceStepOnComplete = true }
+            });
+            Scene.Load();
+            Quests.StartQuest(errand);
+            Quests.StartQuest(main);
+            Host.Step(Frame);
+
+            Press(k => k.eKey);
+            Press(k => k.spaceKey);
+            Press(k => k.spaceKey);
+            Assert.False(DialogueUI.Instance.IsDialogueActive);
+            Assert.True(Quests.IsQuestStepActive("errand", 1));
+            Assert.True(Quests.IsQuestStepActive("main", 0));
+        }
+
+        private static QuestData Quest(string id)
+        {
+            QuestData quest = ScriptableObject.CreateInstance<QuestData>();
+            quest.questId = id;
+            quest.steps = new[] { new QuestStep(), new QuestStep() };
+            return quest;
         }
     }
 }

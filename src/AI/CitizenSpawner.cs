@@ -128,7 +128,9 @@ namespace Shock.AI
                 agent.height = 1.8f;
 
                 // 5. Add/Configure Animator
-                Animator anim = citizen.GetComponent<Animator>() ?? citizen.GetComponentInChildren<Animator>();
+                // GetComponentInChildren looks on the object itself first; a ?? fallback would stop at
+                // the fake null the editor returns and miss an animator on a child model.
+                Animator anim = citizen.GetComponentInChildren<Animator>();
                 if (anim == null)
                 {
                     anim = citizen.AddComponent<Animator>();

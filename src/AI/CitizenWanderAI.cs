@@ -28,6 +28,10 @@ namespace Shock.AI
         private Vector3 targetPosition;
         private bool isMoving = false;
         private Vector3 spawnOrigin;
+        /// <summary>
+        /// Time.time at which the latest stun ends.
+        /// </summary>
+        private float stunEndTime;
 
         private void Awake()
         {
@@ -36,7 +40,9 @@ namespace Shock.AI
             
             if (animator == null)
             {
-                animator = GetComponent<Animator>() ?? GetComponentInChildren<Animator>();
+                // GetComponentInChildren looks on the object itself first; a ?? fallback would stop at
+                // the fake null the editor returns and miss an animator on a child model.
+                animator = GetComponentInChildren<Animator>();
             }
             
             // The speed is chosen again here from the range the spawner uses, and Start applies
@@ -102,6 +108,15 @@ namespace Shock.AI
                     
                     while (elapsed < timeout)
                     {
+                        // A stunned citizen stands idle, and walks on once the stun is over.
+                        bool stunned = Time.time < stunEndTime;
+                        UpdateAnimator(!stunned);
+                        if (stunned)
+                        {
+                            yield return null;
+                            continue;
+                        }
+
                         Vector3 dir = (targetPosition - transform.position);
                         dir.y = 0;
                         float distance = dir.magnitude;
@@ -175,13 +190,15 @@ namespace Shock.AI
         public void GetShocked(float duration)
         {
             if (!gameObject.activeInHierarchy) return;
-            // Each call starts its own stun; an earlier, shorter stun can end and resume the agent
-            // while a later one is still running.
+            // Each call starts its own stun; only the one that ends last resumes the agent.
             StartCoroutine(ShockStunRoutine(duration));
         }
 
         private IEnumerator ShockStunRoutine(float duration)
         {
+            float endTime = Time.time + duration;
+            stunEndTime = Mathf.Max(stunEndTime, endTime);
+
             // 1. Stop all translation movement (NavMeshAgent)
             if (navAgent != null && navAgent.isActiveAndEnabled && navAgent.isOnNavMesh)
             {
@@ -195,8 +212,8 @@ namespace Shock.AI
 
             yield return new WaitForSeconds(duration);
 
-            // 3. Resume normal walk behavior
-            if (navAgent != null && navAgent.isActiveAndEnabled && navAgent.isOnNavMesh)
+            // 3. Resume normal walk behavior, unless a later stun is still running
+            if (endTime >= stunEndTime && navAgent != null && navAgent.isActiveAndEnabled && navAgent.isOnNavMesh)
             {
                 // The wander loop keeps its destination throughout, so clearing isStopped resumes
                 // the same walk.

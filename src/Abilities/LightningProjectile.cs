@@ -32,6 +32,10 @@ namespace Shock.Abilities
         /// This field is not used; the chain builds its own local set.
         /// </summary>
         private HashSet<LightningTarget> visitedTargets = new HashSet<LightningTarget>();
+        /// <summary>
+        /// The orb's own material, made for each cast; it is destroyed with the orb.
+        /// </summary>
+        private Material orbMaterial;
 
         private void Awake()
         {
@@ -78,6 +82,7 @@ namespace Shock.Abilities
             {
                 Material mat = new Material(Shader.Find("Sprites/Default") ?? Shader.Find("Unlit/Color")) { color = orbColor };
                 rend.material = mat;
+                orbMaterial = mat;
             }
 
             // Add an elegant flying TrailRenderer
@@ -97,6 +102,12 @@ namespace Shock.Abilities
                 Shader shader = Shader.Find("Sprites/Default") ?? Shader.Find("Unlit/Color");
                 trail.material = new Material(shader) { color = orbColor };
             }
+        }
+
+        private void OnDestroy()
+        {
+            // A material made in code is not freed with its renderer.
+            if (orbMaterial != null) Destroy(orbMaterial);
         }
 
         private void Update()

@@ -114,6 +114,25 @@ namespace Shock.Abilities
             StartCoroutine(PlayShockEffect());
         }
 
+        private void OnDisable()
+        {
+            // Deactivation stops a running flash before it restores, so it is undone here;
+            // otherwise isShocked would skip every later flash.
+            if (!isShocked) return;
+            transform.localScale /= 1.05f;
+            if (targetMaterial != null && targetMaterial.HasProperty("_Color"))
+            {
+                targetMaterial.color = originalColor;
+            }
+            isShocked = false;
+        }
+
+        private void OnDestroy()
+        {
+            // The material instance made in Awake is this target's own and is not freed with it.
+            if (targetMaterial != null) Destroy(targetMaterial);
+        }
+
         [SerializeField] private float shockDuration = 0.3f;
         [SerializeField] private Color shockColor = new Color(0.4f, 0.8f, 1f, 1f);
 

@@ -41,6 +41,10 @@ namespace Shock.Dialogue
         private readonly List<Button> activeChoiceButtons = new List<Button>();
         private readonly List<GameObject> spawnedMessageCards = new List<GameObject>();
         private string lastSpeakerName = "";
+        /// <summary>
+        /// True in the pause between a picked choice and what follows it.
+        /// </summary>
+        private bool isChoicePending = false;
 
         public bool IsDialogueActive => dialoguePanel != null && dialoguePanel.activeSelf;
         public static float LastDialogueEndTime { get; private set; }
@@ -337,7 +341,8 @@ namespace Shock.Dialogue
             else
             {
                 // Если видны выборы, клавиша продолжения не должна пропускать!
-                if (choicesPanel != null && choicesPanel.activeSelf) return;
+                // The same holds in the pause after a pick, when the choices are already hidden.
+                if ((choicesPanel != null && choicesPanel.activeSelf) || isChoicePending) return;
 
                 currentLineIndex++;
 
@@ -402,6 +407,7 @@ namespace Shock.Dialogue
             ClearChoices();
             if (choicesPanel != null) choicesPanel.SetActive(false);
 
+            isChoicePending = true;
             StartCoroutine(ProcessChoiceSelection(choice));
         }
 
@@ -413,6 +419,7 @@ namespace Shock.Dialogue
             // The pause lets the player card fade in (0.25 s) before the next NPC line or the
             // window closes.
             yield return new WaitForSeconds(0.35f);
+            isChoicePending = false;
 
             // A choice with no follow-up dialogue closes the window.
             if (choice.nextDialogue != null) StartDialogue(choice.nextDialogue);

@@ -36,7 +36,9 @@ namespace Shock.Dialogue
             if (animator == null)
             {
                 // Ищем аниматор на объекте или дочерних (от динамически встроенной модели)
-                animator = GetComponent<Animator>() ?? GetComponentInChildren<Animator>();
+                // GetComponentInChildren looks on the object itself first; a ?? fallback would stop at
+                // the fake null the editor returns and miss an animator on a child model.
+                animator = GetComponentInChildren<Animator>();
             }
 
             // Отключаем RootMotion, чтобы корневые кости анимации не сорвали привязку модели к capsule

@@ -36,6 +36,10 @@ namespace Shock.Dialogue
         /// Assigned here but never read by the shown code.
         /// </summary>
         private int lastHandledStepIndex = -1;
+        /// <summary>
+        /// The quest of the entry whose dialogue advances a step when it ends.
+        /// </summary>
+        private string advanceQuestId;
 
         private void Start()
         {
@@ -96,6 +100,9 @@ namespace Shock.Dialogue
             if (DialogueUI.Instance != null && DialogueUI.Instance.IsDialogueActive)
             {
                 HidePrompt();
+                // Clearing the range flag shows the prompt again once the dialogue ends; an
+                // auto-triggering NPC keeps it, so its dialogue does not restart at once.
+                if (!autoTriggerOnProximity) isPlayerInRange = false;
                 return;
             }
 
@@ -203,6 +210,7 @@ namespace Shock.Dialogue
                         if (QuestManager.Instance.IsQuestStepActive(entry.questData.questId, entry.requiredStepIndex))
                         {
                             advanceStep = entry.advanceStepOnComplete;
+                            advanceQuestId = entry.questData.questId;
                             return entry.dialogueData;
                         }
                     }
@@ -220,13 +228,9 @@ namespace Shock.Dialogue
             
             if (QuestManager.Instance != null)
             {
-                // Advances the active main quest, not necessarily the quest of the entry that
-                // triggered the dialogue.
-                QuestData activeQuest = QuestManager.Instance.GetActiveMainQuest();
-                if (activeQuest != null)
-                {
-                    QuestManager.Instance.AdvanceQuestStep(activeQuest.questId);
-                }
+                // Advances the quest of the entry that triggered the dialogue, which need not be
+                // the active main quest.
+                QuestManager.Instance.AdvanceQuestStep(advanceQuestId);
             }
         }
 

@@ -40,7 +40,8 @@ namespace Shock.Quests
         /// </summary>
         public static bool IsLightningUnlocked { get; private set; } = false;
         /// <summary>
-        /// One shared counter, reset only when a step's required count is reached.
+        /// One shared counter for the active quest's current step, reset whenever that step
+        /// changes.
         /// </summary>
         private int currentTargetHitCount = 0;
 
@@ -183,6 +184,7 @@ namespace Shock.Quests
             progress.State = QuestState.InProgress;
             progress.CurrentStepIndex = 0;
             activeMainQuest = questData;
+            currentTargetHitCount = 0;
 
             Debug.Log($"[QuestManager] Started Quest: '{questData.title}'");
             OnQuestStarted?.Invoke(questData);
@@ -204,6 +206,7 @@ namespace Shock.Quests
 
             // Advance pointer
             progress.CurrentStepIndex++;
+            if (activeMainQuest != null && activeMainQuest.questId == questId) currentTargetHitCount = 0;
 
             // Reached the end of steps!
             if (progress.CurrentStepIndex >= progress.Data.steps.Length)

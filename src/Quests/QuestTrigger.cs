@@ -67,7 +67,9 @@ namespace Shock.Quests
                 if (advanceStepOnTrigger)
                 {
                     // With a dialogue, the step advances only after it ends. The handler
-                    // unsubscribes itself, so each trigger advances at most one step per dialogue.
+                    // unsubscribes itself, and a re-entry during the dialogue does not add it
+                    // twice, so each trigger advances at most one step per dialogue.
+                    DialogueUI.OnDialogueEnded -= HandleDialogueEnded;
                     DialogueUI.OnDialogueEnded += HandleDialogueEnded;
                     return;
                 }
