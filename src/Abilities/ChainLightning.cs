@@ -122,7 +122,7 @@ namespace Shock.Abilities
         }
 
         /// <summary>
-        /// Not called from the shown code; the projectile performs its own chain.
+        /// Nothing calls this; the projectile performs its own chain.
         /// </summary>
         private void ExecuteChainLightning(Vector3 startPos, Vector3 aimPoint, LightningTarget directHitTarget)
         {

@@ -33,7 +33,7 @@ namespace Shock.Dialogue
         private Transform playerTransform;
         private bool isPlayerInRange;
         /// <summary>
-        /// Assigned here but never read by the shown code.
+        /// Set only here and never read.
         /// </summary>
         private int lastHandledStepIndex = -1;
         /// <summary>
