@@ -75,8 +75,7 @@ namespace Shock.AI
                 yield return new WaitForSeconds(waitTime);
 
                 // 2. Generate valid random destination
-                Vector3 targetPoint = GetRandomWanderPoint();
-                targetPosition = targetPoint;
+                targetPosition = GetRandomWanderPoint();
 
                 // 3. Move toward target
                 isMoving = true;

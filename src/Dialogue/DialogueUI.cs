@@ -296,7 +296,7 @@ namespace Shock.Dialogue
                 {
                     // Quotes wrap the partial text every frame so the card's look doesn't jump
                     // when the full line is set.
-                    targetTmp.text = $"\"{sb.ToString()}\"";
+                    targetTmp.text = $"\"{sb}\"";
                 }
                 ScrollToBottom();
                 yield return new WaitForSeconds(delay);

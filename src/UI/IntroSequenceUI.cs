@@ -219,7 +219,7 @@ namespace Shock.UI
 
                     // One character per wait: at 0.04 s a 120-character paragraph takes about 4.8
                     // s to type.
-                    displayedText += fullParagraph[charIdx].ToString();
+                    displayedText += fullParagraph[charIdx];
                     yield return new WaitForSeconds(typewriterCharDelay);
                 }
 
